@@ -369,7 +369,7 @@ public class PlayerScript : MonoBehaviour {
 	
 	private void DeathVolumeKill()
 	{
-		SendMessage("OnSuicide", SendMessageOptions.DontRequireReceiver);
+		SendMessage("OnDied", gameObject, SendMessageOptions.DontRequireReceiver);
 	}
 	
 	private void OnLevelSectionBoost()

@@ -22,6 +22,7 @@ public class StatQuestTextScript : MonoBehaviour
 	// Use this for initialization
 	void Awake ()
     {
+        MessageManagerScript.RoundStartEventList += OnRoundStart;
         MessageManagerScript.RoundEndEventList += OnRoundEnd;
         //scene
         MessageManagerScript.SceneChangeEventList += OnSceneChange;
@@ -50,6 +51,7 @@ public class StatQuestTextScript : MonoBehaviour
 	}
     void OnDestroy()
     {
+        MessageManagerScript.RoundStartEventList -= OnRoundStart;
         MessageManagerScript.RoundEndEventList -= OnRoundEnd;
         //scene
         MessageManagerScript.SceneChangeEventList -= OnSceneChange;
