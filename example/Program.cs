@@ -81,6 +81,11 @@ class Program
 		return obj;
 	}
 
+	static void PrintQuests(tk2dTextMesh[] questTexts)
+	{
+		for (int i = 0; i < 3; i++) System.Console.WriteLine("quest " + i + ": " + questTexts[i].text);
+	}
+
 	static void Main()
 	{
 		prefabs.SetActive(false);
@@ -159,6 +164,10 @@ class Program
 		upgrade.AddComponent<AudioSource>();
 		upgrade.AddComponent<UpgradeCollectScript>().m_UpgradeGroupList = new[] { Group("Boost", 2), Group("Magnet", 1), Group("Credit", 1) };
 		Pickup("Coin", 170f).AddComponent<MessageLog>();
+		// An upgrade that was never bought: its pickup shows nothing and is not collected.
+		GameObject locked = Pickup("LockedPickup", 30f);
+		locked.AddComponent<AudioSource>();
+		locked.AddComponent<UpgradeCollectScript>().m_UpgradeGroupList = new[] { Group("Shield", 1) };
 
 		GameObject playerObj = Make("Player", scene, 0f, 0.5f);
 		playerObj.AddComponent<BoxCollider>();
@@ -184,15 +193,15 @@ class Program
 		Host.Step();
 		System.Console.WriteLine("camera sort mode: " + camera.GetComponent<Camera>().transparencySortMode);
 		System.Console.WriteLine("tutorial shown: " + (bool)tutorial + ", Ride_Tutorial = " + PlayerPrefs.GetInt("Ride_Tutorial"));
-		System.Console.WriteLine("upgrade pickup holds: " + upgrade.GetComponent<UpgradeCollectScript>().m_UpgradeGroupList[upgrade.GetComponent<UpgradeCollectScript>().m_CurrentUpgradeGroupIndex].m_UpgradeName);
+		System.Console.WriteLine("pickup holds: " + upgrade.GetComponent<UpgradeCollectScript>().m_UpgradeGroupList[upgrade.GetComponent<UpgradeCollectScript>().m_CurrentUpgradeGroupIndex].m_UpgradeName);
 		foreach (Transform child in section.transform)
 			System.Console.WriteLine("rail child " + child.gameObject.name + " at " + child.position + ", parent " + child.parent.gameObject.name);
-		for (int i = 0; i < 3; i++) System.Console.WriteLine("quest " + i + ": " + questTexts[i].text);
+		PrintQuests(questTexts);
 
 		MessageManagerScript.RoundStartEvent();
 		tk2dAnimatedSprite sprite = playerObj.transform.FindChild("Char_PimpDroid").GetComponent<tk2dAnimatedSprite>();
 		bool inVolume = false, roundOver = false;
-		int saveAt = 0;
+		int saveAt = -100;
 		MessageManagerScript.RoundEndEventList += () => roundOver = true;
 		int[] jumps = { 150, 165, 170, 200, 206, 240, 246 };
 		for (int frame = 1; frame <= 4000 && !roundOver; frame++)
@@ -200,8 +209,25 @@ class Program
 			int jump = System.Array.IndexOf(jumps, frame);
 			if (jump >= 0) MessageManagerScript.JumpEvent(jump % 2 == 0);
 			if (frame == 260) MessageManagerScript.AttackEvent();
-			if (frame == 600) playerObj.SendMessage("OnBrakePlayer");
-			if (frame == 600) System.Console.WriteLine("brake zone: x speed " + player.rigidbody.velocity.x);
+			if (frame == 300)
+			{
+				playerObj.SendMessage("OnBrakePlayer");
+				System.Console.WriteLine("brake zone in the air: x speed " + player.rigidbody.velocity.x);
+			}
+			// While the rescue pushes the player forward, the move direction turns back for 0.3 s.
+			if (frame == saveAt + 40 || frame == saveAt + 55)
+			{
+				System.Console.WriteLine("rescue: x speed " + player.rigidbody.velocity.x + ", turn " + (frame == saveAt + 40 ? "back" : "forward"));
+				MessageManagerScript.DirectionChangeEvent(frame == saveAt + 40 ? -Vector3.right : Vector3.right);
+			}
+			if (frame == 1250)
+			{
+				// A recenter, as the level would give it: the world moves back toward the origin.
+				Vector3 shift = new Vector3(-200f, 0f, 0f);
+				foreach (Transform child in scene.transform) child.position += shift;
+				MessageManagerScript.RecenterPlayerEvent(shift);
+				System.Console.WriteLine("recenter by " + shift + ", Distance " + stats.GetStat("Distance"));
+			}
 			if (playerObj.transform.position.y < -2f && !inVolume)
 			{
 				inVolume = true;
@@ -210,7 +236,7 @@ class Program
 				if (frame < 1500) saveAt = frame + 50;
 			}
 			if (frame == saveAt) MessageManagerScript.SavePlayerEvent();
-			if (frame == 100) System.Console.WriteLine("upgrade pickup collected: " + !upgrade.activeSelf);
+			if (frame == 250) System.Console.WriteLine("upgrade pickup collected: " + !upgrade.activeSelf + ", locked pickup collected: " + !locked.activeSelf);
 			if (playerObj.transform.position.y > 0f) inVolume = false;
 			Host.Step();
 			if (frame == 275) System.Console.WriteLine("attack dash: clip " + sprite.clipName + ", velocity " + player.rigidbody.velocity);
@@ -221,8 +247,9 @@ class Program
 					playerObj.transform.FindChild("Board_Tig").renderer.enabled, playerObj.transform.FindChild("BoostEffect").particleEmitter.maxEmission));
 		}
 
+		PrintQuests(questTexts);
 		Host.Step(450);
-		for (int i = 0; i < 3; i++) System.Console.WriteLine("quest " + i + ": " + questTexts[i].text);
+		PrintQuests(questTexts);
 		System.Console.WriteLine("Ride_MaxSlide = " + EncryptedPlayerPrefs.GetFloat("Ride_MaxSlide", 0f) + ", burst playing " + burst.isPlaying + ", loop playing " + loop.isPlaying + " at rate " + loop.emissionRate);
 		System.Console.WriteLine("highlight shown: " + questTexts[1].GetComponent<StatQuestTextScript>().m_StaticEffectRef.activeSelf);
 		MessageManagerScript.RoundStartEvent();

@@ -30,12 +30,12 @@ namespace UnityEngine
 		public void MovePosition(Vector3 position) { this.position = position; }
 	}
 
-	public class Collider : Component
+	public abstract class Collider : Component
 	{
 		public bool enabled = true;
 		public bool isTrigger;
 
-		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+		public abstract Bounds bounds { get; }
 	}
 
 	public class BoxCollider : Collider
@@ -65,7 +65,7 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+		private static readonly Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
 		private static IEnumerable<Collider> Colliders()
 		{
