@@ -25,7 +25,7 @@ namespace UnityEngine
 			GameObject copy = source.Copy(null);
 			copy.transform.position = position;
 			copy.transform.rotation = rotation;
-			Host.Enable(copy.Scripts(true));
+			Host.Enable(copy.LiveScripts());
 			if (original is Component)
 				return copy.components[source.components.IndexOf((Component)original)];
 			return copy;
@@ -91,9 +91,9 @@ namespace UnityEngine
 		/// stop being live get OnDisable.</summary>
 		private void ChangeActive(System.Action change)
 		{
-			List<MonoBehaviour> before = Scripts(true);
+			List<MonoBehaviour> before = LiveScripts();
 			change();
-			List<MonoBehaviour> after = Scripts(true);
+			List<MonoBehaviour> after = LiveScripts();
 			foreach (MonoBehaviour script in before.Except(after)) script.Receive("OnDisable", null);
 			Host.Enable(after.Except(before).ToList());
 		}
@@ -122,10 +122,10 @@ namespace UnityEngine
 				foreach (GameObject obj in child.gameObject.Tree()) yield return obj;
 		}
 
-		/// <summary>The scripts of this object and its children; live ones only, when asked.</summary>
-		internal List<MonoBehaviour> Scripts(bool live)
+		/// <summary>The scripts of this object and its children that are active.</summary>
+		internal List<MonoBehaviour> LiveScripts()
 		{
-			return Tree().Where(obj => !live || obj.activeInHierarchy).SelectMany(obj => obj.components.OfType<MonoBehaviour>()).ToList();
+			return Tree().Where(obj => obj.activeInHierarchy).SelectMany(obj => obj.components.OfType<MonoBehaviour>()).ToList();
 		}
 
 		internal GameObject Copy(Transform parent)
