@@ -104,6 +104,7 @@ public class PlayerScript : MonoBehaviour {
 		// Read first because the skin and effect placement below depend on the collider height.
 		m_BoundsYExtent = collider.bounds.extents.y;
 		m_BoundsYSize = collider.bounds.size.y;
+		m_PrevPosition = transform.position;
 
 		//Get Ride char
 		string resName = string.Empty;
@@ -597,6 +598,7 @@ public class PlayerScript : MonoBehaviour {
 		{
 			m_BoardAnimSprite.renderer.enabled = true;
 			m_BoardAnimSprite.Play(m_CurrentAnim);
+			m_CurrentBoardAnim = m_CurrentAnim;
 		}
 	}
 
@@ -694,10 +696,12 @@ public class PlayerScript : MonoBehaviour {
 		{
 			m_BoardAnimSprite.renderer.enabled = true;
 			m_BoardAnimSprite.Play(m_CurrentAnim);
+			m_CurrentBoardAnim = m_CurrentAnim;
 		}
-		else
+		else if(m_AnimPrefix != "Board")
 		{
 			m_BoardAnimSprite.renderer.enabled = false;
+			m_CurrentBoardAnim = null;
 		}
 	}	
 	

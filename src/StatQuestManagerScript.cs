@@ -132,7 +132,7 @@ public class StatQuestManagerScript : MonoBehaviour
 							{
 								// Don't subtract what was reported before.
 
-								statQuest.m_Value = val;
+								statQuest.m_Value += val;
 							}
 						}
 

@@ -40,8 +40,11 @@ public class StatQuestTextScript : MonoBehaviour
         }
 
         m_TextMesh = GetComponent<tk2dTextMesh>();
-        m_TextMesh.text = m_StatQuestMan.GetQuestString(m_QuestIndex);
-        m_TextMesh.Commit();
+        if (m_StatQuestMan)
+        {
+            m_TextMesh.text = m_StatQuestMan.GetQuestString(m_QuestIndex);
+            m_TextMesh.Commit();
+        }
         if (m_StaticEffectRef && m_UpdateSummary)
         {
             // Summary effects start hidden and are switched on only by the delayed highlight or
@@ -136,6 +139,9 @@ public class StatQuestTextScript : MonoBehaviour
 
     void UpdateQuestSummary()
     {
+        if (!m_StatQuestMan)
+            return;
+
         m_TextMesh.text = m_StatQuestMan.GetQuestString(m_QuestIndex);
         m_TextMesh.Commit();
         if (m_UpdateSummary)

@@ -1,5 +1,6 @@
 // Stand-in for the 2D Toolkit plug-in's text mesh and animated sprite, which are not here. Nothing
-// is drawn: the text mesh keeps its text, and the sprite remembers the clip it was told to play.
+// is drawn: the text mesh keeps its text, and the sprite remembers the clip it was told to play and
+// counts its plays, as each play starts the clip over.
 using UnityEngine;
 
 public class tk2dTextMesh : Component
@@ -20,8 +21,11 @@ public class tk2dAnimatedSprite : Component
 
 	public string clipName { get; private set; }
 
+	public int plays { get; private set; }
+
 	public void Play(string name)
 	{
 		clipName = name;
+		plays++;
 	}
 }

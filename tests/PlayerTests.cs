@@ -158,7 +158,10 @@ public class PlayerTests : SceneTest
 		PlayerScript player = Player("", board);
 		for (int frame = 0; frame < 100 && pickup.activeSelf; frame++) Host.Step();
 		Assert.Equal(level > 0, !pickup.activeSelf);
-		Seconds(seconds - 0.3f);
+		Seconds(seconds - 1.3f);
+		int boardPlays = Sprite(player, "Board_").plays;
+		Seconds(1f);
+		Assert.Equal(boardPlays, Sprite(player, "Board_").plays);
 		Assert.Equal(level > 0, BoardShown(player));
 		Assert.Equal(level > 0, Clip(player).StartsWith("Board"));
 		Assert.Equal(level > 0, player.transform.FindChild("BoostEffect").particleEmitter.maxEmission > 0f);

@@ -47,6 +47,7 @@ public class QuestTests : SceneTest
 	[InlineData(false, true, true, "5 8", "A 10.0, 2.0 to go", false)]
 	[InlineData(false, true, false, "5 Crash 8", "A 10, 7 to go", false)]
 	[InlineData(false, false, false, "5 Crash 8", "A 10, 2 to go", false)]
+	[InlineData(false, false, false, "5 3", "A 10, 2 to go", false)]
 	[InlineData(true, true, false, "5 8", "A 10, Best is 5", false)]
 	[InlineData(true, false, false, "5 8", "A 10, Best is 8", false)]
 	[InlineData(false, true, false, "5 50 3 Crash", "A 10, 0 to go", true)]
