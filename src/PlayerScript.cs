@@ -77,7 +77,7 @@ public class PlayerScript : MonoBehaviour {
 	////cached components
 	private Transform m_Transform;
 	private Rigidbody m_Rigidbody;
-	private LayerMask m_SlideLayerMask;
+	private int m_SlideLayer;
 	
 	////velocity
 	public float m_SlideVelocity = 10.0f;
@@ -227,7 +227,7 @@ public class PlayerScript : MonoBehaviour {
 		m_Transform = transform;
 		m_Rigidbody = rigidbody;
 		
-		m_SlideLayerMask = LayerMask.NameToLayer("SlideOn");
+		m_SlideLayer = LayerMask.NameToLayer("SlideOn");
 		
 		m_FlipAnimIndex = Random.Range(1, 2);
 		// For the first 10 s, death volumes rescue instead of kill.
@@ -751,9 +751,7 @@ public class PlayerScript : MonoBehaviour {
 					m_SurfaceRight = hit.transform.right;
 
 					bool wasOnSlide = m_OnSlideSurface;
-					// This holds a layer index from NameToLayer, not a bit mask, so it is compared
-					// directly with the hit object's layer number.
-					m_OnSlideSurface = m_SlideLayerMask == hit.transform.gameObject.layer; 
+					m_OnSlideSurface = m_SlideLayer == hit.transform.gameObject.layer; 
 
 					bool enterGroundDist = false;
 					if(!wasOnSlide && m_OnSlideSurface)
