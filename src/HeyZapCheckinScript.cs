@@ -17,10 +17,10 @@ public class HeyZapCheckinScript : MonoBehaviour
         // check-in text.
         if (m_ShowLastScoreString)
         {
-            GameObject m_StatManagerRef = GameObject.FindGameObjectWithTag("StatManager");
-            if (m_StatManagerRef)
+            GameObject statManagerRef = GameObject.FindGameObjectWithTag("StatManager");
+            if (statManagerRef)
             {
-                StatManagerScript sms = m_StatManagerRef.GetComponent<StatManagerScript>();
+                StatManagerScript sms = statManagerRef.GetComponent<StatManagerScript>();
                 // Stats are floats, so rounding gives whole numbers: 1234.6 becomes 1235.
                 int totalScore = Mathf.RoundToInt(sms.GetStat("Score"));
                 int distSlid = Mathf.RoundToInt(sms.GetStat("Distance"));
