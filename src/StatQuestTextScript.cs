@@ -40,11 +40,8 @@ public class StatQuestTextScript : MonoBehaviour
         }
 
         m_TextMesh = GetComponent<tk2dTextMesh>();
-        if (m_StatQuestMan)
-        {
-            m_TextMesh.text = m_StatQuestMan.GetQuestString(m_QuestIndex);
-            m_TextMesh.Commit();
-        }
+        m_TextMesh.text = m_StatQuestMan.GetQuestString(m_QuestIndex);
+        m_TextMesh.Commit();
         if (m_StaticEffectRef && m_UpdateSummary)
         {
             // Summary effects start hidden and are switched on only by the delayed highlight or
@@ -139,9 +136,6 @@ public class StatQuestTextScript : MonoBehaviour
 
     void UpdateQuestSummary()
     {
-        if (!m_StatQuestMan)
-            return;
-
         m_TextMesh.text = m_StatQuestMan.GetQuestString(m_QuestIndex);
         m_TextMesh.Commit();
         if (m_UpdateSummary)
